@@ -90,7 +90,7 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             object[] rows = Rows(ProviderName);
-            if (Count >= 0 && Count < rows.Length)
+            if (Count >= 0)
             {
                 rows = rows.Take(Count).ToArray();
             }
