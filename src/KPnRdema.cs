@@ -81,15 +81,11 @@ namespace KPnRdemaBD
                 }
                 return t_Result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // The server may have applied the delta already, so it is not sent again.
                 InicializaServer();
-                object t_Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (t_Result == null)
-                {
-                    return DBNull.Value;
-                }
-                return t_Result;
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
@@ -543,15 +539,11 @@ namespace KPnRdemaBD
                 pDataOUT = pDataIn;
                 return rtn;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // The server may have run the statement already, so it is not run again.
                 InicializaServer();
-                object[] _Params;
-                _Params = (object[])pDataIN;
-                object[] pDataIn;
-                int rtn = com.EjecutarSQL(_Params, out pDataIn, out pStError);
-                pDataOUT = pDataIn;
-                return rtn;
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {

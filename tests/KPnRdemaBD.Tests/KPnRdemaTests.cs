@@ -1,6 +1,9 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using KPnRdemaBD;
 using Xunit;
 
@@ -103,6 +106,17 @@ namespace KPnRdemaBD.Tests
                 Assert.Equal(new object[] { "x", "x" }, server.AS_RowRequest("ESCRITURAS", "x", 0, ref ownerData));
                 Assert.Equal(new object[] { 1, "z" }, server.AS_DataRequest("ESCRITURAS", new object[] { 1, "z" }));
                 Assert.Equal(new object[] { "" }, server.AS_DataRequest("ESCRITURAS", DBNull.Value));
+
+                // The server is busy past the call's timeout and applies the delta afterwards: the
+                // timeout is reported and the delta is not sent a second time.
+                object providers = typeof(AppServer.AppServer).GetField("Providers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                ((IContextChannel)typeof(KPnRdema).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
+                ManualResetEvent held = new ManualResetEvent(false);
+                Task busy = Task.Run(() => { lock (providers) { held.Set(); Thread.Sleep(2000); } });
+                held.WaitOne();
+                Assert.Throws<COMException>(() => server.AS_ApplyUpdates("ESCRITURAS", new object[] { "w" }, 0, out errorCount, ref ownerData));
+                busy.Wait();
+                Assert.Equal(new object[] { "w" }, server.AS_RowRequest("ESCRITURAS", "w", 0, ref ownerData));
             }
         }
 
