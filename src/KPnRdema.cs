@@ -564,7 +564,11 @@ namespace KPnRdemaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // Replaces the channel; the previous one is aborted so that its connection is released.
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             this.com = new ServiceWrapper<IKPnRdemaWCF>(valueA, valueB).Channel;
         }
 
