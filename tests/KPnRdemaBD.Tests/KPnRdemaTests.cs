@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
-using System.Threading.Tasks;
 using KPnRdemaBD;
 using Xunit;
 
@@ -112,10 +111,11 @@ namespace KPnRdemaBD.Tests
                 object providers = typeof(AppServer.AppServer).GetField("Providers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 ((IContextChannel)typeof(KPnRdema).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
                 ManualResetEvent held = new ManualResetEvent(false);
-                Task busy = Task.Run(() => { lock (providers) { held.Set(); Thread.Sleep(2000); } });
+                Thread busy = new Thread(() => { lock (providers) { held.Set(); Thread.Sleep(2000); } });
+                busy.Start();
                 held.WaitOne();
                 Assert.Throws<COMException>(() => server.AS_ApplyUpdates("ESCRITURAS", new object[] { "w" }, 0, out errorCount, ref ownerData));
-                busy.Wait();
+                busy.Join();
                 Assert.Equal(new object[] { "w" }, server.AS_RowRequest("ESCRITURAS", "w", 0, ref ownerData));
             }
         }
