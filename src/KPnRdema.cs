@@ -520,9 +520,9 @@ namespace KPnRdemaBD
             {
                 object[] _Params;
                 _Params = (object[])pDataIN;
-                object[] pDataIn;
-                int rtn = com.EjecutarSQL(_Params, out pDataIn, out pStError);
-                pDataOUT = pDataIn;
+                object[] dataOut;
+                int rtn = com.EjecutarSQL(_Params, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return rtn;
             }
             catch (FaultException e)
@@ -534,9 +534,9 @@ namespace KPnRdemaBD
                 InicializaServer();
                 object[] _Params;
                 _Params = (object[])pDataIN;
-                object[] pDataIn;
-                int rtn = com.EjecutarSQL(_Params, out pDataIn, out pStError);
-                pDataOUT = pDataIn;
+                object[] dataOut;
+                int rtn = com.EjecutarSQL(_Params, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return rtn;
             }
             catch (TimeoutException e)
