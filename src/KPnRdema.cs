@@ -555,7 +555,7 @@ namespace KPnRdemaBD
 
         #endregion Methods
 
-        #region Picture Methods
+        #region Connection Methods
         /// <summary>
         /// Keeps both values so InicializaServer can rebuild the channel after a failure. This must
         /// be called before any service method, or the com field is null.
@@ -597,7 +597,7 @@ namespace KPnRdemaBD
                 }
             }
         }
-        #endregion Picture Methods
+        #endregion Connection Methods
     }
 
     #region Interfaz Public
