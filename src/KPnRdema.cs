@@ -57,8 +57,7 @@ namespace KPnRdemaBD
         {
             try
             {
-                object t_Result;
-                t_Result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object t_Result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned to COM as DBNull. This gives the COM caller a Variant
                 // null instead of an empty value.
                 if (t_Result == null)
@@ -119,8 +118,7 @@ namespace KPnRdemaBD
 
             try
             {
-                object t_Result;
-                t_Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
+                object t_Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 // Params is a ref parameter back to the COM caller and is reset to an empty string
                 // after the call. The arrParams returned by the service is never copied back.
                 Params = "";
@@ -309,12 +307,10 @@ namespace KPnRdemaBD
             try
             {
                 g_data_in = p_data_in;
-                object[] arreglo,DataReturn;
-                int intReturn;
+                object[] DataReturn;
                 // Throws InvalidCastException if the caller passes anything but an object array,
                 // DBNull included. That surfaces as a COMException carrying only the message.
-                arreglo = (object[])p_data_in;
-                intReturn = com.ProgramLogin(arreglo, out DataReturn, out p_txtError);
+                int intReturn = com.ProgramLogin((object[])p_data_in, out DataReturn, out p_txtError);
                 p_data_out = DataReturn;
                 return intReturn;
             }
@@ -437,10 +433,8 @@ namespace KPnRdemaBD
         {
             try
             {
-                object[] _Params;
-                _Params = (object[])pArrPrograma;
                 object[] dataOut;
-                com.BuscarPathProgramaArreglo(_Params, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
                 pDataOUT = dataOut;
             }
             catch (FaultException e)
@@ -465,10 +459,7 @@ namespace KPnRdemaBD
         {
             try
             {
-                object[] _Params;
-                _Params = (object[])pDataIN;
-                int rtn = com.GenerarRMT(_Params);
-                return rtn;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -491,9 +482,7 @@ namespace KPnRdemaBD
         {
             try
             {
-                object[] _Params;
-                _Params = (object[])pDataIN;
-                com.AsignaEmpresa(_Params);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -518,10 +507,8 @@ namespace KPnRdemaBD
         {
             try
             {
-                object[] _Params;
-                _Params = (object[])pDataIN;
                 object[] dataOut;
-                int rtn = com.EjecutarSQL(_Params, out dataOut, out pStError);
+                int rtn = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return rtn;
             }
@@ -532,10 +519,8 @@ namespace KPnRdemaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] _Params;
-                _Params = (object[])pDataIN;
                 object[] dataOut;
-                int rtn = com.EjecutarSQL(_Params, out dataOut, out pStError);
+                int rtn = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return rtn;
             }
