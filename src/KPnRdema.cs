@@ -106,7 +106,7 @@ namespace KPnRdemaBD
                 Params = "";
             }
             object[] arrParams;
-            if ((Params is object[]) && (!(Params is DBNull)))
+            if (Params is object[])
             {
                 arrParams = (object[])Params;
             }
